@@ -37,10 +37,7 @@ namespace com.zalronex.coreext.cachemanager
         /// <returns></returns>
         protected static string getKey(string key)
         {
-            // The stored key is the hash of the text, not the text itself, so two different keys
-            // with equal hashes address the same entry; Add then refuses the second one and Get
-            // returns the first one's value.
-            return key.GetHashCode().ToString();
+            return key;
         }
 
         /// <summary>

@@ -24,8 +24,8 @@ namespace com.zalronex.coreext.cachemanager{
         /// <param name="item">Значение</param>
         public CacheItem(string key, object item) : this()
         {
-            // Holds the already hashed key used by the store dictionary, so Maintenance() can
-            // remove the entry by this value.
+            // Holds the full key (prefix and key) used by the store dictionary, so Maintenance()
+            // can remove the entry by this value.
             Key = key;
             Item = item;
         }

@@ -1,7 +1,7 @@
 namespace com.zalronex.coreext.cachemanager
 {
     /// <summary>
-    /// Keeps a single process-wide registry of stores, each found by the hash of its name and
+    /// Keeps a single process-wide registry of stores, each found by its name and
     /// created on first request.
     /// </summary>
     public sealed class CacheManager : CacheBase
@@ -83,7 +83,7 @@ namespace com.zalronex.coreext.cachemanager
             {
                 lock (_cache )
                 {
-                    // Stores are keyed by the hash of their name alone; the prefix plays no part
+                    // Stores are keyed by their name alone; the prefix plays no part
                     // in finding an existing store.
                     string endKey = getKey(key);
                     if (_cache.ContainsKey(endKey))

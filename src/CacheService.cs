@@ -73,7 +73,7 @@ namespace com.zalronex.coreext.cachemanager
                     return;
                 }
 
-                // Entries already stored stay under hashes built from the old prefix, so after a
+                // Entries already stored stay under keys built from the old prefix, so after a
                 // change they can no longer be reached by key until they expire.
                 _keyPrefix = value;
             }
@@ -96,8 +96,8 @@ namespace com.zalronex.coreext.cachemanager
             {
                 lock (_cache)
                 {
-                    // The prefix and key are joined before hashing, so the same key used in stores
-                    // with different prefixes maps to different entries.
+                    // The prefix and key are joined, so the same key used in stores with different
+                    // prefixes maps to different entries.
                     string endKey = getKey(_keyPrefix + key);
                     // An existing key is never overwritten; the method returns false and the old
                     // value and its creation time are kept.
@@ -234,8 +234,11 @@ namespace com.zalronex.coreext.cachemanager
                 }
                 // Only Get updates the last query time and the counter; Add, Remove and IsExists
                 // do not count as queries.
-                _lastQuery = DateTime.Now;
-                _cntQueries++;
+                lock (_cache)
+                {
+                    _lastQuery = DateTime.Now;
+                    _cntQueries++;
+                }
             }
             catch
             {
@@ -255,9 +258,11 @@ namespace com.zalronex.coreext.cachemanager
         /// <returns></returns>
         public bool IsExists(string key)
         {
-            // Reports an entry that has expired but has not yet been removed as still present, and
-            // reads the dictionary without taking the lock.
-            return _cache.ContainsKey(getKey(_keyPrefix + key));
+            // Reports an entry that has expired but has not yet been removed as still present.
+            lock (_cache)
+            {
+                return _cache.ContainsKey(getKey(_keyPrefix + key));
+            }
         }
 
         /// <summary>
@@ -284,9 +289,12 @@ namespace com.zalronex.coreext.cachemanager
         /// <returns></returns>
         public IEnumerable GetItems()
         {
-            // Returns the live value collection of the dictionary, not a copy, so enumerating it
-            // while another thread writes to the store throws.
-            return _cache.Values;
+            // Returns a copy of the values taken under the lock, so another thread writing to the
+            // store does not disturb its enumeration.
+            lock (_cache)
+            {
+                return new List<CacheItem>(_cache.Values);
+            }
         }
 
         /// <summary>
@@ -300,13 +308,16 @@ namespace com.zalronex.coreext.cachemanager
             // of a different type makes the whole call throw.
             List<T> list = new List<T>();
             CacheItem cacheItem;
-            IEnumerator iCache = _cache.GetEnumerator();
-            iCache.Reset();
-            while (iCache.MoveNext())
+            lock (_cache)
             {
-                cacheItem = ((KeyValuePair<string, CacheItem>)iCache.Current).Value;
-                T item = (T)cacheItem.Item;
-                list.Add(item);
+                IEnumerator iCache = _cache.GetEnumerator();
+                iCache.Reset();
+                while (iCache.MoveNext())
+                {
+                    cacheItem = ((KeyValuePair<string, CacheItem>)iCache.Current).Value;
+                    T item = (T)cacheItem.Item;
+                    list.Add(item);
+                }
             }
             return list;
         }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using com.zalronex.coreext.cachemanager;
 using Xunit;
 
@@ -32,6 +35,9 @@ namespace com.zalronex.coreext.cachemanager.tests
                 Assert.Equal(7, store.Duration);
                 Assert.Equal(3, store.MaxQueries);
                 Assert.NotEmpty(CacheManager.Get("unnamed-prefix").KeyPrefix);
+
+                var (name, sameHash) = CollidingKeys("");
+                Assert.NotSame(CacheManager.Get(name, "a:"), CacheManager.Get(sameHash, "a:"));
             }
             finally
             {
@@ -66,6 +72,12 @@ namespace com.zalronex.coreext.cachemanager.tests
             Assert.Null(store.Get<string>("never"));
             Assert.Equal(0, store.Get<int>("never"));
             Assert.Throws<InvalidCastException>(() => store.Get<int>("a"));
+
+            var (key, sameHash) = CollidingKeys("entries:");
+            Assert.True(store.Add(key, "one"));
+            Assert.True(store.Add(sameHash, "two"));
+            Assert.Equal("one", store.Get<string>(key));
+            Assert.Equal("two", store.Get<string>(sameHash));
         }
 
         [Fact]
@@ -131,6 +143,29 @@ namespace com.zalronex.coreext.cachemanager.tests
 
             Assert.Equal(new[] { 1, 2 }, store.ToList<int>().OrderBy(i => i));
             Assert.Equal(2, store.GetItems().Cast<object>().Count());
+
+            bool stop = false;
+            Task writer = Task.Run(() =>
+            {
+                for (int i = 0; !Volatile.Read(ref stop); i++)
+                {
+                    store.Add("w" + i, i);
+                    store.Remove("w" + i);
+                }
+            });
+            try
+            {
+                for (DateTime until = DateTime.Now.AddMilliseconds(200); DateTime.Now < until;)
+                {
+                    store.ToList<int>();
+                    foreach (object item in store.GetItems()) { }
+                }
+            }
+            finally
+            {
+                Volatile.Write(ref stop, true);
+                writer.Wait();
+            }
         }
 
         [Fact]
@@ -145,6 +180,24 @@ namespace com.zalronex.coreext.cachemanager.tests
             disposed.Add("a", 1);
             disposed.Dispose();
             Assert.Empty(disposed.ToList<int>());
+        }
+
+        /// <summary>
+        /// Two different keys whose texts, joined to the prefix, have equal string hash codes
+        /// </summary>
+        private static (string, string) CollidingKeys(string prefix)
+        {
+            var seen = new Dictionary<int, string>();
+            for (int i = 0; ; i++)
+            {
+                string key = "k" + i;
+                int hash = (prefix + key).GetHashCode();
+                if (seen.TryGetValue(hash, out string other))
+                {
+                    return (other, key);
+                }
+                seen.Add(hash, key);
+            }
         }
     }
 }
