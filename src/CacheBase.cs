@@ -51,8 +51,7 @@ namespace com.zalronex.coreext.cachemanager
             lock (_sync)
             {
                 // It is necessary to prevent multiplicity of names of prefixes
-                string uniqueHash = DateTime.Now.ToString().GetHashCode().ToString("x");
-                return uniqueHash;
+                return DateTime.Now.ToString().GetHashCode().ToString("x");
             }
         }
 

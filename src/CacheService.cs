@@ -103,9 +103,7 @@ namespace com.zalronex.coreext.cachemanager
                     // value and its creation time are kept.
                     if (!_cache.ContainsKey(endKey))
                     {
-                        CacheItem cacheItem = new CacheItem(endKey, value);
-                        _cache.Add(endKey, cacheItem);
-                        cacheItem = null;
+                        _cache.Add(endKey, new CacheItem(endKey, value));
                         res = true;
                     }
                 }
@@ -315,8 +313,7 @@ namespace com.zalronex.coreext.cachemanager
                 while (iCache.MoveNext())
                 {
                     cacheItem = ((KeyValuePair<string, CacheItem>)iCache.Current).Value;
-                    T item = (T)cacheItem.Item;
-                    list.Add(item);
+                    list.Add((T)cacheItem.Item);
                 }
             }
             return list;
